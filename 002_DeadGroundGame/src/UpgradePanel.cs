@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using DeadGround.Run;
 using Godot;
 
@@ -33,6 +34,22 @@ public partial class UpgradePanel : CanvasLayer
         _row = new HBoxContainer();
         _row.AddThemeConstantOverride("separation", 16);
         column.AddChild(_row);
+    }
+
+    /// <summary>
+    /// Replaces the row's cards with these and shows the panel. The old cards leave the row at once
+    /// rather than at frame end, since the key handler counts the row's children.
+    /// </summary>
+    public void ShowCards(IReadOnlyList<UpgradeCard> cards)
+    {
+        foreach (Node child in _row.GetChildren())
+        {
+            _row.RemoveChild(child);
+            child.QueueFree();
+        }
+
+        for (int i = 0; i < cards.Count; i++) _row.AddChild(BuildCard(cards[i], i));
+        Visible = true;
     }
 
     public void HideCards() => Visible = false;
