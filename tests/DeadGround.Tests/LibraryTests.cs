@@ -62,5 +62,7 @@ public class LibraryTests
     {
         Assert.Equal(0.565f, SimConfig.Default.AccelerationFraction, 3);
         Assert.Equal(180, SimConfig.Default.DodgeCooldownTicks);
+        Assert.Equal(60, new SimConfig { DodgeCooldownSeconds = 1f }.DodgeCooldownTicks);
+        Assert.Equal(1f, new SimConfig { AccelerationSeconds = 0f }.AccelerationFraction);
     }
 }

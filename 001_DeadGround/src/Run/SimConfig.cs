@@ -5,7 +5,7 @@ namespace DeadGround.Run;
 /// <summary>
 /// The fixed rules of an instance, in their internal units; a second is 60 ticks.
 ///
-/// Settling times are written as the time to get <i>very close</i> and converted once into the
+/// Settling times are written as the time to get <i>very close</i> and converted into the
 /// per-tick fraction of an exponential approach.
 /// </summary>
 public sealed class SimConfig
@@ -14,18 +14,6 @@ public sealed class SimConfig
     /// A single shared instance holding every default.
     /// </summary>
     public static readonly SimConfig Default = new();
-
-    public SimConfig()
-    {
-        // The fractions and tick counts are derived once, here, from the seconds properties.
-        AccelerationFraction = ApproachFraction(AccelerationSeconds);
-        DecelerationFraction = ApproachFraction(DecelerationSeconds);
-        KnockbackDecayFraction = ApproachFraction(KnockbackDecaySeconds);
-        DodgeDurationTicks = Ticks.FromSeconds(DodgeDurationSeconds).Value;
-        DodgeInvulnerableTicks = Ticks.FromSeconds(DodgeInvulnerableSeconds).Value;
-        DodgeCooldownTicks = Ticks.FromSeconds(DodgeCooldownSeconds).Value;
-        HitInvulnerableTicks = Ticks.FromSeconds(HitInvulnerableSeconds).Value;
-    }
 
     public float PlayerRadius { get; init; } = 12f;
 
@@ -73,22 +61,22 @@ public sealed class SimConfig
     /// <summary>The angle between the shots of a fan: about eight degrees apiece.</summary>
     public float FanSpreadRadians { get; init; } = 0.14f;
 
-    public int DodgeDurationTicks { get; }
+    public int DodgeDurationTicks => Ticks.FromSeconds(DodgeDurationSeconds).Value;
 
-    public int DodgeInvulnerableTicks { get; }
+    public int DodgeInvulnerableTicks => Ticks.FromSeconds(DodgeInvulnerableSeconds).Value;
 
-    public int DodgeCooldownTicks { get; }
+    public int DodgeCooldownTicks => Ticks.FromSeconds(DodgeCooldownSeconds).Value;
 
-    public int HitInvulnerableTicks { get; }
+    public int HitInvulnerableTicks => Ticks.FromSeconds(HitInvulnerableSeconds).Value;
 
     /// <summary>The cell size the spatial hash is built on.</summary>
     public float HashCellSize { get; init; } = 64f;
 
-    public float AccelerationFraction { get; }
+    public float AccelerationFraction => ApproachFraction(AccelerationSeconds);
 
-    public float DecelerationFraction { get; }
+    public float DecelerationFraction => ApproachFraction(DecelerationSeconds);
 
-    public float KnockbackDecayFraction { get; }
+    public float KnockbackDecayFraction => ApproachFraction(KnockbackDecaySeconds);
 
     public int EnemyCapacity { get; init; } = 400;
 
