@@ -79,9 +79,7 @@ public partial class UpgradePanel : CanvasLayer
             AutowrapMode = TextServer.AutowrapMode.WordSmart,
         };
         button.AddThemeColorOverride("font_color", RarityColours[(int)card.Rarity]);
-        // A copy so each card's handler reports its own position.
-        int captured = index;
-        button.Pressed += () => Chosen?.Invoke(captured);
+        button.Pressed += () => Chosen?.Invoke(index);
         return button;
     }
 
